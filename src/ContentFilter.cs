@@ -48,9 +48,9 @@ namespace Matador.SpamFighter
 						probDelta = 0.5 - prob;
 					}
 					if (probDelta != 0) {
-						// The delta leads the key so entries sort by their distance from 0.5, and
-						// the token after "|" keeps equal deltas from colliding as keys.
-						probList.Add (probDelta.ToString() + "|" + dc.Key.ToString(), prob);
+						// The delta leads the key in fixed-point form so entries sort by their distance
+						// from 0.5, and the token after "|" keeps equal deltas from colliding as keys.
+						probList.Add (probDelta.ToString("F15") + "|" + dc.Key.ToString(), prob);
 					}
 				}
 			}
@@ -69,11 +69,10 @@ namespace Matador.SpamFighter
 				if ((probList.Count - i) < 0) {
 					break;
 				}
-				// Sorted keys compare as strings, so taking the last entries picks the largest
-				// deltas only while the delta strings sort like numbers; exponent forms such as
-				// "1E-05" do not.
+				// Sorted keys compare as strings; the fixed-point deltas sort like numbers, so the
+				// last entries hold the largest deltas.
 				string key = probList.GetKey(probList.Count - i).ToString();
-				string value = key.Split("|".ToCharArray())[1].ToString();
+				string value = key.Split("|".ToCharArray(), 2)[1].ToString();
 				msg.MessageTokensProbabilities.Add (value, probList[key]);
 				ProbProduct *= ((double)probList[key]);
 				ProbRemainder *= (1 - (double)probList[key]);
@@ -352,7 +351,7 @@ namespace Matador.SpamFighter
 		/// <returns>String cleaned from HTML-Comments</returns>
 		private static string RemoveHtmlComments(string strValue)
 		{
-			Regex rg = new Regex("<!--[\\n\\r\\t\\f\\v\\w\\S\\s]+-->");
+			Regex rg = new Regex("<!--[\\n\\r\\t\\f\\v\\w\\S\\s]+?-->");
 			return rg.Replace(strValue, "");
 		}
 		
@@ -363,7 +362,7 @@ namespace Matador.SpamFighter
 		/// <returns>String cleaned from Head and Style Blocks</returns>
 		private static string RemoveHtmlStyleBlocks (string strValue)
 		{
-			Regex rg = new Regex("<[styleSTYLE]+>[\\n\\r\\t\\f\\v\\w\\S\\s]+</[styleSTYLE]+>");
+			Regex rg = new Regex("<[styleSTYLE]+>[\\n\\r\\t\\f\\v\\w\\S\\s]+?</[styleSTYLE]+>");
 			return rg.Replace(strValue, "");
 		}
 

@@ -16,8 +16,7 @@ namespace Matador.SpamFighter.Managers
 		/// <param name="logPath"></param>
 		public LogManager(string logPath)
 		{
-			// The file name is appended after a backslash, so logPath must not end with one.
-			string completeLogPath = logPath + "\\MatadorSpamFighter.log";
+			string completeLogPath = Path.Combine(logPath, "MatadorSpamFighter.log");
 			if (File.Exists(completeLogPath)==true) {
 				swLogFile = File.AppendText(completeLogPath);
 			}
