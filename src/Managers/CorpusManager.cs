@@ -32,7 +32,7 @@ namespace Matador.SpamFighter.Managers
 			BayesianCorpus bc = new BayesianCorpus();
 
 			if (File.Exists(Filename)) {
-				FileStream fs = new FileStream(Filename,FileMode.Open, FileAccess.Read); 
+				using FileStream fs = new FileStream(Filename,FileMode.Open, FileAccess.Read); 
 				
 				BinaryFormatter bf = new BinaryFormatter();
 				bf.Binder = new CorpusBinder();
@@ -64,7 +64,6 @@ namespace Matador.SpamFighter.Managers
 				else {
 					bc.Initialize();
 				}
-				fs.Close();
 			}
 			else {
 				bc.Initialize();
