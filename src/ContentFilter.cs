@@ -72,7 +72,7 @@ namespace Matador.SpamFighter
 				// Sorted keys compare as strings; the fixed-point deltas sort like numbers, so the
 				// last entries hold the largest deltas.
 				string key = probList.GetKey(probList.Count - i).ToString();
-				string value = key.Split("|".ToCharArray(), 2)[1].ToString();
+				string value = key.Split("|".ToCharArray(), 2)[1];
 				msg.MessageTokensProbabilities.Add (value, probList[key]);
 				ProbProduct *= ((double)probList[key]);
 				ProbRemainder *= (1 - (double)probList[key]);
@@ -211,7 +211,7 @@ namespace Matador.SpamFighter
 					// Counts that fall to zero or below remove the token, so the corpus never
 					// holds a non-positive count. The source count drops by one even when no token
 					// was present.
-					int value = (int) ((int) bc.Corpus[dc.Key] - (int) dc.Value);
+					int value = (int) bc.Corpus[dc.Key] - (int) dc.Value;
 					if (value > 0) {
 						bc.Corpus[dc.Key] = value;
 					}
@@ -264,30 +264,30 @@ namespace Matador.SpamFighter
 			//0.4 if not present in corpus
 			//0.5 should be ignored as token probability
 			
-			if (((BayesianCorpus) mail).Corpus.Contains (token)) {
+			if (mail.Corpus.Contains (token)) {
 				// Good-mail counts are doubled before use, so one good hit weighs like two spam
 				// hits. Example: count 3 over 10 sources gives min(1, 6/10) = 0.6.
 				GoodCount = 2 * (int) mail.Corpus[token];
 				// A corpus holding the token but with 0 sources yields infinity, which Math.Min
 				// caps at 1.0.
-				GoodProbability = (double) Math.Min (1.0, 
+				GoodProbability = Math.Min (1.0, 
 					((double) GoodCount / (double) mail.Sources));
 			}
 				
-			if (((BayesianCorpus) spam).Corpus.Contains (token)) {
+			if (spam.Corpus.Contains (token)) {
 				BadCount = (int) spam.Corpus[token];
-				BadProbability = (double) Math.Min(1.0, 
-					((double) (int) ((BayesianCorpus) spam).Corpus[token]) 
-					/ (double) ((BayesianCorpus) spam).Sources);
+				BadProbability = Math.Min(1.0, 
+					((double) (int) spam.Corpus[token]) 
+					/ (double) spam.Sources);
 			}
 			// Division is only reached when one side is positive, so the denominator is never
 			// zero. A token in neither corpus keeps its default of 0.4.
 			if ((BadProbability > 0) || (GoodProbability > 0)) {
-				Result = (double) (BadProbability / (BadProbability + GoodProbability));
+				Result = BadProbability / (BadProbability + GoodProbability);
 
 				//surpress "0.0" or "1.0"
-				Result = (double) Math.Min (0.99, Result);
-				Result = (double) Math.Max (0.01, Result);
+				Result = Math.Min (0.99, Result);
+				Result = Math.Max (0.01, Result);
 			}
 			
 			// A token needs a weighted count over 3 to be scored. Below that, -1 tells
