@@ -277,8 +277,7 @@ namespace Matador.SpamFighter
 			if (spam.Corpus.Contains (token)) {
 				BadCount = (int) spam.Corpus[token];
 				BadProbability = Math.Min(1.0, 
-					((double) (int) spam.Corpus[token]) 
-					/ (double) spam.Sources);
+					((double) BadCount / (double) spam.Sources));
 			}
 			// Division is only reached when one side is positive, so the denominator is never
 			// zero. A token in neither corpus keeps its default of 0.4.
